@@ -8,13 +8,13 @@ using Xunit;
 /// Runs against stubs/download-service, started on the folder that DOWNLOAD_SERVICE_ROOT names.
 /// One class, so the tests that rewrite the served manifest never run at the same time.
 /// </summary>
-public class StandInTests {
+public class DownloadServiceTests {
  static readonly string Served=Environment.GetEnvironmentVariable("DOWNLOAD_SERVICE_ROOT");
- static void Publish(string field,object value){var m=new Dictionary<string,object>{{"version","0.3.86-beta.36"},{"sha256",EngineTests.Package},{"bytes",4484744762L},{"unpacked_bytes",8356238399L},{"url","https://storage.googleapis.com/tortelix-ontolo-reports-desktop-releases/0.3.86-beta.36/windows-x64.zip"}};if(field!=null)m[field]=value;var p=Path.Combine(Served,"v1/releases/0.3.86-beta.36/windows-x64");Directory.CreateDirectory(Path.GetDirectoryName(p));File.WriteAllText(p,InstallEngine.Json().Serialize(m));}
+ static void Publish(string field,object value){var m=new Dictionary<string,object>{{"version","0.3.86-beta.36"},{"sha256",EngineTests.PackageSha256},{"bytes",4484744762L},{"unpacked_bytes",8356238399L},{"url","https://storage.googleapis.com/tortelix-ontolo-reports-desktop-releases/0.3.86-beta.36/windows-x64.zip"}};if(field!=null)m[field]=value;var p=Path.Combine(Served,"v1/releases/0.3.86-beta.36/windows-x64");Directory.CreateDirectory(Path.GetDirectoryName(p));File.WriteAllText(p,InstallEngine.Json().Serialize(m));}
  static ReleaseInfo TestPackage(){var p=Path.Combine(Served,"tortelix-ontolo-reports-desktop-releases/tests/test-package.bin");Directory.CreateDirectory(Path.GetDirectoryName(p));var b=new byte[2000];new Random().NextBytes(b);File.WriteAllBytes(p,b);return new ReleaseInfo{url="https://storage.googleapis.com/tortelix-ontolo-reports-desktop-releases/tests/test-package.bin",bytes=b.Length,sha256=InstallEngine.Hash(p)};}
  static void Press(SetupWindow w){w.Show();w.Run.PerformClick();for(var t=Stopwatch.StartNew();!w.Run.Enabled&&t.Elapsed.TotalSeconds<60;)Application.DoEvents();}
  [Fact]
- public void GetReleaseTakesAManifestThatMatchesTheInstaller(){Publish(null,null);Assert.Equal(EngineTests.Package,EngineTests.Engine().GetRelease().sha256);}
+ public void GetReleaseTakesAManifestThatMatchesTheInstaller(){Publish(null,null);Assert.Equal(EngineTests.PackageSha256,EngineTests.Engine().GetRelease().sha256);}
  [Theory]
  [InlineData("version","0.3.86-beta.37")]
  [InlineData("sha256","0")]

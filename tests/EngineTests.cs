@@ -5,10 +5,10 @@ using System.IO.Compression;
 using System.Threading;
 using Xunit;
 public class EngineTests {
- internal const string Package="f08a67cc0bb39b9e76b7ac889f11ee72567b0035da41bdcdd9b30a2db2797616";
+ internal const string PackageSha256="f08a67cc0bb39b9e76b7ac889f11ee72567b0035da41bdcdd9b30a2db2797616";
  internal static InstallEngine Engine(){return new InstallEngine(CancellationToken.None,(text,percent)=>{});}
  internal static string Temp(){var d=Path.Combine(Path.GetTempPath(),Guid.NewGuid().ToString("N"));Directory.CreateDirectory(d);return d;}
- internal static string State(string root,string wrong=null){return InstallEngine.Json().Serialize(new Installed{version="0.3.86-beta.36",package_sha256=Package,root=wrong=="root"?"/elsewhere":root,id=wrong=="id"?"000000000000":InstallEngine.Id(root)});}
+ internal static string State(string root,string wrong=null){return InstallEngine.Json().Serialize(new Installed{version="0.3.86-beta.36",package_sha256=PackageSha256,root=wrong=="root"?"/elsewhere":root,id=wrong=="id"?"000000000000":InstallEngine.Id(root)});}
  [Theory]
  [InlineData("long","Choose a short dedicated folder")]
  [InlineData("root","Choose a short dedicated folder")]
